@@ -10,6 +10,9 @@ using System;
 using System.Collections.Generic;
 using MobileUtil2;
 using Tools;
+using OrderUtils;
+using AdbUtils;
+using DataProvider.Response;
 
 namespace InstallerManagerUtils
 {

@@ -128,9 +128,9 @@ namespace InstallerManagerUtils
                                 }
                             }
 
-                            if (newTask != null)
+                            if (newTask == null)
                             {
-                                OnWaitingMove(newTask);
+                                OnWaitingMove(task);
                             }
                             // The pause between tasks means a batch of 10 takes about half a
                             // second before startMoveMusic runs.
@@ -201,6 +201,11 @@ namespace InstallerManagerUtils
                     mAllTaskList.Remove(task);
                     removed = true;
                 }
+            }
+
+            if (removed)
+            {
+                OnCancelMove(task);
             }
 
             return removed;
