@@ -500,6 +500,22 @@ namespace InstallerManagerUtils
                 {
                     mCurMoveingThreadCount--;
                 }
+
+                // A task listed after the last empty poll found this worker still counted, so
+                // startMoveMusic queued none for it.
+                bool hasWaitingTask;
+                using (mAllTaskListLock.ReadLock())
+                {
+                    hasWaitingTask = mAllTaskList.Exists((NewTask tmpTask) =>
+                    {
+                        return tmpTask.MoveStatus == NewTask.MoveAllStatus.MoveStatus_MoveNotYetBegin;
+                    });
+                }
+
+                if (mIsWorking && hasWaitingTask)
+                {
+                    startMoveMusic();
+                }
             }
             Logger.Logger.GetLogger(this).Debug("转移音乐线程结束" + System.Threading.Thread.CurrentThread.ManagedThreadId);
         }
