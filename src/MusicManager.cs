@@ -443,7 +443,7 @@ namespace InstallerManagerUtils
                 if (task == null)
                 {
                     noAppTimes++;
-                    // Trace: empty polls 1 to 5 each sleep 200 ms, and the 6th breaks. A worker
+                    // Empty polls 1 to 5 each sleep 200 ms, and the 6th breaks. A worker
                     // idles about one second before ending.
                     if (noAppTimes > maxGetAppTimes)// 若连续超过次数
                     {
