@@ -294,48 +294,42 @@ namespace InstallerManagerUtils
         {
             if (WaitingMove != null)
             {
-                int moveCount = mMoveSucceededCount;
-                WaitingMove(this, new MusicTaskArgs(task, moveCount));
+                WaitingMove(this, new MusicTaskArgs(task, mMoveSucceededCount));
             }
         }
         protected void OnMoving(NewTask task)
         {
             if (Moving != null)
             {
-                int moveCount = mMoveSucceededCount;
-                Moving(this, new MusicTaskArgs(task, moveCount));
+                Moving(this, new MusicTaskArgs(task, mMoveSucceededCount));
             }
         }
         protected void OnMoveSucceeded(NewTask task)
         {
             if (MoveSucceeded != null)
             {
-                int moveCount = mMoveSucceededCount;
-                MoveSucceeded(this, new MusicTaskArgs(task, moveCount));
+                MoveSucceeded(this, new MusicTaskArgs(task, mMoveSucceededCount));
             }
         }
         protected void OnMoveFailed(NewTask task)
         {
             if (MoveFailed != null)
             {
-                int moveCount = mMoveSucceededCount;
-                MoveFailed(this, new MusicTaskArgs(task, moveCount));
+                MoveFailed(this, new MusicTaskArgs(task, mMoveSucceededCount));
             }
         }
         protected void OnPauseMove(NewTask task)
         {
             if (PauseMove != null)
             {
-                int moveCount = mMoveSucceededCount;
-                PauseMove(this, new MusicTaskArgs(task, moveCount));
+                PauseMove(this, new MusicTaskArgs(task, mMoveSucceededCount));
             }
         }
         protected void OnCancelMove(NewTask task)
         {
             if (CancelMove != null)
             {
-                int moveCount = mMoveSucceededCount;
-                CancelMove(this, new MusicTaskArgs(task, moveCount));
+                CancelMove(this, new MusicTaskArgs(task, mMoveSucceededCount));
             }
         }
 
@@ -354,8 +348,7 @@ namespace InstallerManagerUtils
                         break;
                     }
 
-                    WaitCallback waitCallback = new WaitCallback(moveMusic);
-                    ThreadPool.QueueUserWorkItem(waitCallback, mCurStartTime);
+                    ThreadPool.QueueUserWorkItem(moveMusic, mCurStartTime);
                     // Counted before the worker runs, so a second call made now sees the limit
                     // reached.
                     mCurMoveingThreadCount++;
